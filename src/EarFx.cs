@@ -272,3 +272,10 @@ internal static class EarFx
         return fallbackTone;
     }
 }
+
+internal enum RingingSoundMode
+{
+    GhostGirl,
+    EarsRinging,
+    Both,
+}

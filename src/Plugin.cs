@@ -41,6 +41,7 @@ public class Plugin : BaseUnityPlugin
     internal static ConfigEntry<float> BlurStrength = null!;
     internal static ConfigEntry<float> DoubleVision = null!;
     internal static ConfigEntry<float> Sway = null!;
+    internal static ConfigEntry<float> VignetteStrength = null!;
     internal static ConfigEntry<bool> PostProcessing = null!;
     internal static ConfigEntry<RingingSoundMode> RingingSound = null!;
     internal static ConfigEntry<float> RingingVolume = null!;
@@ -137,6 +138,9 @@ public class Plugin : BaseUnityPlugin
                 new AcceptableValueRange<float>(0f, 3f)));
         Sway = Config.Bind("Effect", "Sway", 1f,
             new ConfigDescription("How much your view rolls and swims. 0 turns it off.",
+                new AcceptableValueRange<float>(0f, 3f)));
+        VignetteStrength = Config.Bind("Effect", "VignetteStrength", 1f,
+            new ConfigDescription("Weight of the very subtle edge darkening, so everything is not uniformly blurry.",
                 new AcceptableValueRange<float>(0f, 3f)));
         PostProcessing = Config.Bind("Effect", "PostProcessing", true,
             "Also blur the distance and add colour fringing and a lens wobble through the game's own " +

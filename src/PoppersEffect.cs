@@ -106,6 +106,115 @@ namespace LethalPoppers
         internal static readonly int VignetteStrength = Shader.PropertyToID("_VignetteStrength");
         internal static readonly int ShakeAngles = Shader.PropertyToID("_ShakeAngles");
         internal static readonly int ReprojectionMatrix = Shader.PropertyToID("_ReprojectionMatrix");
+
+        /// <summary>
+        /// The shaders are hidden ones, found by name. Returns null while the shader cannot be had.
+        /// </summary>
+        internal static Material CreateMaterial(string shaderName)
+        {
+            Shader shader = Shader.Find(shaderName);
+            return shader != null ? new Material(shader) { hideFlags = HideFlags.HideAndDontSave } : null;
+        }
+    }
+
+    /// <summary>
+    /// Blur, double image and vignette in one full-screen pass, drawn from the volume stack's values.
+    /// Without its shader the pass copies the picture unchanged.
+    /// </summary>
+    public sealed class PoppersShakeEffect : CustomPostProcessVolumeComponent, IPostProcessComponent
+    {
+        private Material material;
+
+        public bool IsActive()
+        {
+            VolumeStack stack = VolumeManager.instance.stack;
+            return stack.GetComponent<PoppersBlur>().IsActive() || stack.GetComponent<PoppersShake>().IsActive() || stack.GetComponent<PoppersVignette>().IsActive();
+        }
+
+        public bool IsTileCompatible()
+        {
+            return false;
+        }
+
+        public override void Setup()
+        {
+            material = PoppersShaders.CreateMaterial("Hidden/LethalPoppers/Shake");
+        }
+
+        public override void Render(CommandBuffer cmd, HDCamera camera, RTHandle source, RTHandle destination)
+        {
+            if (material == null)
+            {
+                cmd.Blit(source, destination);
+                return;
+            }
+            VolumeStack stack = VolumeManager.instance.stack;
+            PoppersBlur blur = stack.GetComponent<PoppersBlur>();
+            material.SetFloat(PoppersShaders.BlurStrength, blur.Strength.value);
+            material.SetFloat(PoppersShaders.BlurTime, blur.Time.value);
+            material.SetFloat(PoppersShaders.ShakeStrength, stack.GetComponent<PoppersShake>().Strength.value);
+            material.SetFloat(PoppersShaders.VignetteStrength, stack.GetComponent<PoppersVignette>().Strength.value);
+            cmd.Blit(source, destination, material);
+        }
+
+        public override void Cleanup()
+        {
+            if (material != null)
+            {
+                UnityEngine.Object.Destroy(material);
+            }
+        }
+    }
+
+    /// <summary>
+    /// Rolls the view by PoppersHeadShake: pitch and roll from two slow sines, no yaw. The shader
+    /// samples the picture through the projection × rotation × inverse projection.
+    /// </summary>
+    public sealed class PoppersHeadShakeEffect : CustomPostProcessVolumeComponent, IPostProcessComponent
+    {
+        private Material material;
+
+        public bool IsActive()
+        {
+            return VolumeManager.instance.stack.GetComponent<PoppersHeadShake>().IsActive();
+        }
+
+        public bool IsTileCompatible()
+        {
+            return false;
+        }
+
+        public override void Setup()
+        {
+            material = PoppersShaders.CreateMaterial("Hidden/LethalPoppers/HeadShake");
+        }
+
+        public override void Render(CommandBuffer cmd, HDCamera camera, RTHandle source, RTHandle destination)
+        {
+            if (material == null)
+            {
+                cmd.Blit(source, destination);
+                return;
+            }
+            PoppersHeadShake shake = VolumeManager.instance.stack.GetComponent<PoppersHeadShake>();
+            float amplitude = PoppersHeadShake.MaximumAngle * shake.Strength.value;
+            // The two rates are unrelated, so the motion does not visibly repeat.
+            float pitch = amplitude * Mathf.Sin(shake.Time.value * 0.9f);
+            float roll = amplitude * Mathf.Sin(shake.Time.value * 0.55f + 1.3f);
+            material.SetVector(PoppersShaders.ShakeAngles, new Vector4(pitch, roll, 0f, 0f));
+            Matrix4x4 projection = camera.camera.projectionMatrix;
+            Matrix4x4 rotation = Matrix4x4.TRS(Vector3.zero, Quaternion.Euler(pitch * Mathf.Rad2Deg, 0f, roll * Mathf.Rad2Deg), Vector3.one);
+            material.SetMatrix(PoppersShaders.ReprojectionMatrix, projection * rotation * projection.inverse);
+            cmd.Blit(source, destination, material);
+        }
+
+        public override void Cleanup()
+        {
+            if (material != null)
+            {
+                UnityEngine.Object.Destroy(material);
+            }
+        }
     }
 
     /// <summary>
