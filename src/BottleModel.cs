@@ -1,4 +1,3 @@
-using LethalLib.Modules;
 using UnityEngine;
 
 namespace LethalPoppers;

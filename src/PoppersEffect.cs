@@ -1,5 +1,4 @@
 using System;
-using GameNetcodeStuff;
 using HarmonyLib;
 using UnityEngine;
 using UnityEngine.Rendering;

@@ -1,6 +1,5 @@
 using System;
 using GameNetcodeStuff;
-using HarmonyLib;
 using UnityEngine;
 
 namespace LethalPoppers

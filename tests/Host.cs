@@ -3,9 +3,7 @@ using System.IO;
 using System.Reflection;
 using BepInEx;
 using BepInEx.Bootstrap;
-using LethalPoppers;
 using Unity.Netcode;
-using UnityEngine;
 using UnityEngine.Rendering;
 using Xunit;
 
