@@ -256,16 +256,16 @@ internal static class EarFx
         // The tone is 2 s mono, 88,200 samples. Two sines 50 Hz apart beat 50 times a second. The
         // swell is 0 at both t = 0 and t = 2, so the loop seam matches. The peak is 0.12 × 2 =
         // 0.24.
-        const int Sample = 44100;
-        var samples = new float[Sample * 2];
+        const int SampleRate = 44100;
+        var samples = new float[SampleRate * 2];
         for (var i = 0; i < samples.Length; i++)
         {
-            var time = (float)i / Sample;
+            var time = (float)i / SampleRate;
             var swell = 0.75f + 0.25f * Mathf.Sin(Mathf.PI * time);
             samples[i] = 0.12f * swell * (Mathf.Sin(2f * Mathf.PI * 5200f * time) + Mathf.Sin(2f * Mathf.PI * 5250f * time));
         }
 
-        fallbackTone = AudioClip.Create("PoppersRinging", samples.Length, 1, Sample, false);
+        fallbackTone = AudioClip.Create("PoppersRinging", samples.Length, 1, SampleRate, false);
         fallbackTone.SetData(samples, 0);
         fallbackTone.hideFlags |= HideFlags.DontUnloadUnusedAsset;
         return fallbackTone;

@@ -512,7 +512,7 @@ namespace LethalPoppers
             bounds = default;
             bool any = false;
             int scanLayer = LayerMask.NameToLayer("ScanNode");
-            Matrix4x4 rootToWorld = Matrix4x4.TRS(root.position, root.rotation, Vector3.one).inverse;
+            Matrix4x4 worldToRoot = Matrix4x4.TRS(root.position, root.rotation, Vector3.one).inverse;
             foreach (MeshFilter mesh in root.GetComponentsInChildren<MeshFilter>(true))
             {
                 MeshRenderer renderer = mesh.GetComponent<MeshRenderer>();
@@ -520,10 +520,10 @@ namespace LethalPoppers
                 {
                     continue;
                 }
-                Matrix4x4 local = rootToWorld * mesh.transform.localToWorldMatrix;
+                Matrix4x4 meshToRoot = worldToRoot * mesh.transform.localToWorldMatrix;
                 foreach (Vector3 corner in Corners(mesh.sharedMesh.bounds))
                 {
-                    Vector3 point = local.MultiplyPoint3x4(corner);
+                    Vector3 point = meshToRoot.MultiplyPoint3x4(corner);
                     if (any)
                     {
                         bounds.Encapsulate(point);
