@@ -254,7 +254,7 @@ internal static class EarFx
         }
 
         // The tone is 2 s mono, 88,200 samples. Two sines 50 Hz apart beat 50 times a second. The
-        // swell is 0 at both t = 0 and t = 2, so the loop seam matches. The peak is 0.12 × 2 =
+        // swell is 0.75 at both t = 0 and t = 2, so the loop seam matches. The peak is 0.12 × 2 =
         // 0.24.
         const int SampleRate = 44100;
         var samples = new float[SampleRate * 2];

@@ -402,7 +402,7 @@ namespace LethalPoppers
             if (donor != null && TryGetBounds(donor.spawnPrefab.transform, out Bounds donorBounds))
             {
                 Vector3 size = donorBounds.size;
-                // Ties go to x before y, and y before z. A size of (0.1, 0.3, 0.1) gives up.
+                // Ties go to x before y, and y before z. A size of (0.1, 0.3, 0.1) gives Vector3.up.
                 axis = size.x >= size.y && size.x >= size.z ? Vector3.right : size.y >= size.z ? Vector3.up : Vector3.forward;
                 // Only the x and z of restingRotation are undone; y is ignored here and in
                 // FitToModel.
